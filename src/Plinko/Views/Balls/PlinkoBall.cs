@@ -123,6 +123,7 @@ namespace SolreTec.Plinko.Views.Balls
 
             _startDropTime = DateTime.Now;
             _ballDropGuid = Guid.NewGuid();
+            AddNewBetToStatisticOnStart();
 
             Index = bet.Place;
             SetBet(bet.Bet);
@@ -198,6 +199,7 @@ namespace SolreTec.Plinko.Views.Balls
             {
                 return;
             }
+            UpdateNewBetOnResult();
 
             if (_betData.TotalWin != _ballCurrentBet)
             {
