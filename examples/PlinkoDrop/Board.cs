@@ -18,7 +18,7 @@ namespace PlinkoDrop
     public class Board
     {
         public const int Place = 1;
-        public const float FrameTime = 1f / 60f;
+        private const float FRAME_TIME = 1f / 60f;
 
         public readonly Dictionary<(int X, int Y), AGridObject> Cells = new();
         public readonly List<LastBetStatisticalData> LastBets = new();
@@ -74,11 +74,11 @@ namespace PlinkoDrop
         public bool Drop(MwPlinkoBet bet, PathfinderItem[] path, Action? onFrame = null)
         {
             var ended = false;
-            Engine.RunFrame(FrameTime);
+            Engine.RunFrame(FRAME_TIME);
             Ball.BeginDrop(bet, path, _start, Quaternion.Euler(0f, 0f, 0f), 3f, () => ended = true);
             for (var frame = 0; !ended && frame < 3600; frame++)
             {
-                Engine.RunFrame(FrameTime);
+                Engine.RunFrame(FRAME_TIME);
                 onFrame?.Invoke();
             }
             return ended;
