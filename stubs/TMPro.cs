@@ -1,11 +1,15 @@
-// Plain stand-in for TextMeshPro's TMP_Text (not served): its text and alpha, nothing drawn.
+// Plain stand-in for TextMeshPro's abstract TMP_Text and its UI text (not served): text and alpha, nothing drawn.
 using UnityEngine;
 
 namespace TMPro
 {
-    public class TMP_Text : Component
+    public abstract class TMP_Text : Component
     {
         public string text { get; set; } = string.Empty;
         public float alpha { get; set; } = 1f;
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
     }
 }

@@ -44,7 +44,7 @@ namespace PlinkoDrop
             _start.position = new Vector3(1f, 1.5f, 0f);
             Ball = new GameObject().AddComponent<PlinkoBall>();
             Shine = Child<RectTransform>();
-            BallText = Child<TMP_Text>();
+            BallText = Child<TextMeshProUGUI>();
             Set("_ballRotation", Child<Transform>());
             Set("_ballShineContainer", Shine);
             Set("_ballShineScaleStages", ShineStages);
