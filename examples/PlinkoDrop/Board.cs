@@ -45,7 +45,7 @@ namespace PlinkoDrop
             Ball = new GameObject().AddComponent<PlinkoBall>();
             Shine = Child<RectTransform>();
             BallText = Child<TextMeshProUGUI>();
-            Set("_ballRotation", Child<Transform>());
+            Set("_ballRotation", Child<RectTransform>());
             Set("_ballShineContainer", Shine);
             Set("_ballShineScaleStages", ShineStages);
             Set("_shineScaleCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
