@@ -305,34 +305,34 @@ namespace SolreTec.Plinko.Views.Balls
 
         public void QueueNextPart(int currentPathID)
         {
-            var bounceGap1 = _ballPath.Length > currentPathID + 2;
+            var hasPartAfterNext = _ballPath.Length > currentPathID + 2;
             var bounceChance = Random.Range(0, 3) > 0;
 
             var from = _ballPath[currentPathID].GridObject;
 
             var to = _ballPath[currentPathID + 1];
-            if (bounceChance && bounceGap1)
+            if (bounceChance && hasPartAfterNext)
             {
-                var bounceCheckedGap2 = false;
+                var canBounceRight = false;
                 if (to.IsBottomRight)
                 {
                     if (from.Near[PathfinderItem.Directions.Right].GridObject is GridNail gridNail && gridNail != null)
                     {
-                        bounceCheckedGap2 = !gridNail.IsX2;
+                        canBounceRight = !gridNail.IsX2;
                     }
                 }
 
-                var bounceCheckedGap2Left = false;
+                var canBounceLeft = false;
                 if (to.IsBottomLeft)
                 {
                     if (from.Near[PathfinderItem.Directions.Left].GridObject is GridNail gridNail && gridNail != null)
                     {
-                        bounceCheckedGap2Left = !gridNail.IsX2;
+                        canBounceLeft = !gridNail.IsX2;
                     }
                 }
 
-                if ((bounceCheckedGap2 && _ballPath[currentPathID + 2].IsLeftOrDown) ||
-                    (bounceCheckedGap2Left && _ballPath[currentPathID + 2].IsRightOrDown))
+                if ((canBounceRight && _ballPath[currentPathID + 2].IsLeftOrDown) ||
+                    (canBounceLeft && _ballPath[currentPathID + 2].IsRightOrDown))
                 {
                     AddBouncePart(currentPathID);
                     return;
@@ -348,8 +348,8 @@ namespace SolreTec.Plinko.Views.Balls
             };
             float duration = srcPart.Duration * Random.Range(0.9f, 1.1f); 
             
-            bool SkipStart() => _ballPath.Length > currentPathID + 2;
-            Vector3 EndPos() => SkipStart() 
+            bool HasPartAfterNext() => _ballPath.Length > currentPathID + 2;
+            Vector3 EndPos() => HasPartAfterNext() 
                 ? ( _ballPath[currentPathID + 2].Direction switch
                 {
                     PathfinderItem.Directions.Right => to.GridObject.GetRandomRightHitPos(),
