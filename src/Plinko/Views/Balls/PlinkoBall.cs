@@ -243,10 +243,10 @@ namespace SolreTec.Plinko.Views.Balls
             {
                 Guid = _ballDropGuid,
                 Time = _startDropTime,
-                Bet = _betData!.Bet,
+                Bet = _betData.Bet,
                 OnEnd = true,
-                PayKf = _betData!.TotalKf,
-                Profit = _betData!.TotalWin
+                PayKf = _betData.TotalKf,
+                Profit = _betData.TotalWin
             };
             
             statsList[i] = statsData;
@@ -419,10 +419,9 @@ namespace SolreTec.Plinko.Views.Balls
             
             Vector3 EndPos()
             {
-                var bounce = dir == PathfinderItem.Directions.BottomRight
+                return dir == PathfinderItem.Directions.BottomRight
                     ? bounceTarget.GetLeftSideBouncePos()
                     : bounceTarget.GetRightSideBouncePos();
-                return bounce;
             }
 
             Vector3 NextEndPos() => _ballPath.Length > currentPathID + 2
@@ -636,7 +635,7 @@ namespace SolreTec.Plinko.Views.Balls
             _ballCurrentBetText.transform.localPosition =
                 _ballCurrentBetText.transform.localPosition.SetY(_betTextPosAnim.Evaluate(progress));
             _ballCurrentBetText.alpha = scaleProgress;
-            _ballRotation.transform.localScale = new Vector3(scaleProgress, scaleProgress, scaleProgress);
+            _ballRotation.localScale = new Vector3(scaleProgress, scaleProgress, scaleProgress);
         }
 
         private void UpdateRotation(float deltaTime)
